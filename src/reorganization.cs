@@ -21,9 +21,9 @@ namespace GeneXus.Programs {
          }
          catch ( System.Exception e )
          {
-            // Only a bad image format error is logged and swallowed; every other exception
-            // propagates.
-            if ( !GeneXus.Reorg.GXReorganization.IsBadImageFormatException(e) )
+            // A bad image format error propagates; any other failure is reported in the log that
+            // execute() returns.
+            if ( GeneXus.Reorg.GXReorganization.IsBadImageFormatException(e) )
             {
                throw e;
             }
