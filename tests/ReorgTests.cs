@@ -53,4 +53,72 @@ public class ReorgTests
       Assert.Contains("Table CertificadosElectronicos has 2 records", Run());
       Assert.Equal(Columns, Index());
    }
+
+   [Fact]
+   public void DropsAnIndexThatIsThereAndCreatesItAgain( )
+   {
+      Sql("CREATE INDEX UCERTIFICADOSFECHA ON CertificadosElectronicos (CertificadoFechaInicio)");
+      Run();
+      Assert.Equal(Columns, Index());
+   }
+
+   [Fact]
+   public void CountOnlyModeChangesNothing( )
+   {
+      GXReorganization.RecordCountOnly = true;
+      Assert.Contains("has 2 records", Run());
+      Assert.Equal("", Index());
+   }
+
+   [Fact]
+   public void AServerOlderThan2000IsRefused( )
+   {
+      Sql("PRAGMA user_version = 7");
+      string log = Run();
+      Assert.Contains("SQL Server 2000", log);
+      Assert.DoesNotContain("records", log);
+      Assert.Equal("", Index());
+   }
+
+   [Fact]
+   public void SqlServer2000ChecksTheUserSchemaOrSkipsTheCheck( )
+   {
+      Sql("PRAGMA user_version = 8");
+      Run();
+      Assert.Equal(Columns, Index());
+      Sql("DROP INDEX UCERTIFICADOSFECHA");
+      GXReorganization.VerifySchema = false;
+      Run();
+      Assert.Equal(Columns, Index());
+   }
+
+   [Fact]
+   public void AFailedBlockLeavesTheResumeFileAndTheNextRunResumes( )
+   {
+      Sql("ALTER TABLE CertificadosElectronicos RENAME COLUMN EmpresaId TO Id");
+      Assert.Contains("no such column: EmpresaId", Run());
+      Assert.True(File.Exists(GXReorganization.ResumeFile));
+      Sql("ALTER TABLE CertificadosElectronicos RENAME COLUMN Id TO EmpresaId; PRAGMA user_version = 7");
+      GXReorganization.ReorgLog.Clear();
+      Assert.DoesNotContain("records", Run());
+      Assert.Equal(Columns, Index());
+      Assert.False(File.Exists(GXReorganization.ResumeFile));
+   }
+
+   [Fact]
+   public void ReorganizesWithTheCallersContext( )
+   {
+      Config.ConfigFileName = "client.exe.config";
+      GxContext context = new GxContext();
+      DataStoreUtil.LoadDataStores(context);
+      new reorg(context).execute();
+      Assert.Equal(Columns, Index());
+   }
+
+   [Fact]
+   public void AFailureComesBackInTheLog( )
+   {
+      Sql("DROP TABLE CertificadosElectronicos");
+      Assert.Contains("no such table: CertificadosElectronicos", Run());
+   }
 }
