@@ -3,7 +3,6 @@ namespace GeneXus.Programs
    using System;
 
    using GeneXus.Data;
-   using GeneXus.Data.ADO;
    using GeneXus.Data.NTier;
 
 	public class reorg : GeneXus.Reorg.GXReorganization
@@ -58,9 +57,9 @@ namespace GeneXus.Programs
          	 	// If this create fails, the catch drops the index and creates it again.
          	 	cmdBuffer = " CREATE NONCLUSTERED INDEX [UCERTIFICADOSFECHA] ON [CertificadosElectronicos] ([EmpresaId] ,[CertificadoFechaInicio] ) " ;
          	 	RGZ = new GeneXus.Data.ADO.GxCommand(dsDefault.Db, cmdBuffer,dsDefault, 0, true,false,null);
-         	 	((GxCommand)RGZ).ErrorMask = GeneXus.Data.GxErrorMask.GX_NOMASK | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
-         	 	((GxCommand)RGZ).ExecuteStmt();
-         	 	((GxCommand)RGZ).Drop();
+         	 	RGZ.ErrorMask = GeneXus.Data.GxErrorMask.GX_NOMASK | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
+         	 	RGZ.ExecuteStmt();
+         	 	RGZ.Drop();
          	 }
          	 catch (Exception)
          	 {
@@ -68,14 +67,14 @@ namespace GeneXus.Programs
          		// sits outside any try, so its failure leaves this method.
          		cmdBuffer = " DROP INDEX [CertificadosElectronicos].[UCERTIFICADOSFECHA] " ;
          		RGZ = new GeneXus.Data.ADO.GxCommand(dsDefault.Db, cmdBuffer,dsDefault, 0, true,false,null);
-         		((GxCommand)RGZ).ErrorMask = GeneXus.Data.GxErrorMask.GX_MASKNOTFOUND | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
-         		((GxCommand)RGZ).ExecuteStmt();
-         		((GxCommand)RGZ).Drop();
+         		RGZ.ErrorMask = GeneXus.Data.GxErrorMask.GX_MASKNOTFOUND | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
+         		RGZ.ExecuteStmt();
+         		RGZ.Drop();
          		cmdBuffer = " CREATE NONCLUSTERED INDEX [UCERTIFICADOSFECHA] ON [CertificadosElectronicos] ([EmpresaId] ,[CertificadoFechaInicio] ) " ;
          		RGZ = new GeneXus.Data.ADO.GxCommand(dsDefault.Db, cmdBuffer,dsDefault, 0, true,false,null);
-         		((GxCommand)RGZ).ErrorMask = GeneXus.Data.GxErrorMask.GX_NOMASK | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
-         		((GxCommand)RGZ).ExecuteStmt();
-         		((GxCommand)RGZ).Drop();
+         		RGZ.ErrorMask = GeneXus.Data.GxErrorMask.GX_NOMASK | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
+         		RGZ.ExecuteStmt();
+         		RGZ.Drop();
          	}
          }
       }
