@@ -51,31 +51,29 @@ namespace GeneXus.Programs
       public void ReorganizeCertificadosElectronicos( )
       {
          string cmdBuffer = "";
+         try
          {
-         	 try
-         	 {
-         	 	// If this create fails, the catch drops the index and creates it again.
-         	 	cmdBuffer = " CREATE NONCLUSTERED INDEX [UCERTIFICADOSFECHA] ON [CertificadosElectronicos] ([EmpresaId] ,[CertificadoFechaInicio] ) " ;
-         	 	RGZ = new GeneXus.Data.ADO.GxCommand(dsDefault.Db, cmdBuffer,dsDefault, 0, true,false,null);
-         	 	RGZ.ErrorMask = GeneXus.Data.GxErrorMask.GX_NOMASK | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
-         	 	RGZ.ExecuteStmt();
-         	 	RGZ.Drop();
-         	 }
-         	 catch (Exception)
-         	 {
-         		// The drop runs with the not-found mask instead of GX_NOMASK. The recreate below
-         		// sits outside any try, so its failure leaves this method.
-         		cmdBuffer = " DROP INDEX [CertificadosElectronicos].[UCERTIFICADOSFECHA] " ;
-         		RGZ = new GeneXus.Data.ADO.GxCommand(dsDefault.Db, cmdBuffer,dsDefault, 0, true,false,null);
-         		RGZ.ErrorMask = GeneXus.Data.GxErrorMask.GX_MASKNOTFOUND | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
-         		RGZ.ExecuteStmt();
-         		RGZ.Drop();
-         		cmdBuffer = " CREATE NONCLUSTERED INDEX [UCERTIFICADOSFECHA] ON [CertificadosElectronicos] ([EmpresaId] ,[CertificadoFechaInicio] ) " ;
-         		RGZ = new GeneXus.Data.ADO.GxCommand(dsDefault.Db, cmdBuffer,dsDefault, 0, true,false,null);
-         		RGZ.ErrorMask = GeneXus.Data.GxErrorMask.GX_NOMASK | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
-         		RGZ.ExecuteStmt();
-         		RGZ.Drop();
-         	}
+            // If this create fails, the catch drops the index and creates it again.
+            cmdBuffer = " CREATE NONCLUSTERED INDEX [UCERTIFICADOSFECHA] ON [CertificadosElectronicos] ([EmpresaId] ,[CertificadoFechaInicio] ) " ;
+            RGZ = new GeneXus.Data.ADO.GxCommand(dsDefault.Db, cmdBuffer,dsDefault, 0, true,false,null);
+            RGZ.ErrorMask = GeneXus.Data.GxErrorMask.GX_NOMASK | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
+            RGZ.ExecuteStmt();
+            RGZ.Drop();
+         }
+         catch (Exception)
+         {
+            // The drop runs with the not-found mask instead of GX_NOMASK. The recreate below
+            // sits outside any try, so its failure leaves this method.
+            cmdBuffer = " DROP INDEX [CertificadosElectronicos].[UCERTIFICADOSFECHA] " ;
+            RGZ = new GeneXus.Data.ADO.GxCommand(dsDefault.Db, cmdBuffer,dsDefault, 0, true,false,null);
+            RGZ.ErrorMask = GeneXus.Data.GxErrorMask.GX_MASKNOTFOUND | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
+            RGZ.ExecuteStmt();
+            RGZ.Drop();
+            cmdBuffer = " CREATE NONCLUSTERED INDEX [UCERTIFICADOSFECHA] ON [CertificadosElectronicos] ([EmpresaId] ,[CertificadoFechaInicio] ) " ;
+            RGZ = new GeneXus.Data.ADO.GxCommand(dsDefault.Db, cmdBuffer,dsDefault, 0, true,false,null);
+            RGZ.ErrorMask = GeneXus.Data.GxErrorMask.GX_NOMASK | GeneXus.Data.GxErrorMask.GX_MASKLOOPLOCK;
+            RGZ.ExecuteStmt();
+            RGZ.Drop();
          }
       }
 

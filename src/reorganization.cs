@@ -27,10 +27,8 @@ namespace GeneXus.Programs {
             {
                throw e;
             }
-            {
-               GeneXus.Reorg.GXReorganization.NotifyError();
-               GeneXus.Reorg.GXReorganization.AddMsg(e.Message, null);
-            }
+            GeneXus.Reorg.GXReorganization.NotifyError();
+            GeneXus.Reorg.GXReorganization.AddMsg(e.Message, null);
          }
          return GeneXus.Reorg.GXReorganization.ReorgLog;
       }
