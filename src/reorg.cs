@@ -204,7 +204,6 @@ namespace GeneXus.Programs
 
       public override void initialize( )
       {
-         scmdbuf = "";
          P00012_ACertificadosElectronicosCount = new int[1] ;
          sSchemaVar = "";
          nsSchemaVar = false;
@@ -231,7 +230,6 @@ namespace GeneXus.Programs
 
       protected short ErrCode ;
       protected int CertificadosElectronicosCount ;
-      protected string scmdbuf ;
       protected string sSchemaVar ;
       protected bool nsSchemaVar ;
       protected GeneXus.Data.IGxDataStore dsDefault ;
